@@ -271,7 +271,7 @@ namespace Catch_Me_If_You_Can
             // it runs after the scene is drawn but before the black overlay.
             FadeScreen();
             // Fade is the alpha, 0 to 255, of a full-screen black quad.
-            if (Fade > 0) spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)Fade));
+            if (Fade > 0) spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, Fade));
             spriteBatch.End();
             base.Draw(gameTime);
         }
@@ -1668,10 +1668,11 @@ namespace Catch_Me_If_You_Can
                                 }
                                 else if (Man[j].Is_Rolling)
                                 {
-                                    // A roll crash does not break out of the loop, so later tiles
-                                    // are still checked. Man_Init_Boom can run more than once and
-                                    // replay the fail line.
-                                    if (Man[j].Box_Roll.Intersects(Box_Tile)) { Man_Init_Boom(j, i); }
+                                    if (Man[j].Box_Roll.Intersects(Box_Tile))
+                                    {
+                                        Man_Init_Boom(j, i);
+                                        break;
+                                    }
                                 }
                                 else if (Man[j].Is_Sliding)
                                 {
@@ -1935,9 +1936,8 @@ namespace Catch_Me_If_You_Can
                     try
                     {
                         // The box cannot open while another Guide UI is showing. If it throws,
-                        // Requested stays set and the next frame tries again. The icon argument is
-                        // ignored and Alert is always used.
-                        Error.Result = Guide.BeginShowMessageBox(Error.Player, Error.Title, Error.Text, Error.Buttons, 0, MessageBoxIcon.Alert, null, null);
+                        // Requested stays set and the next frame tries again.
+                        Error.Result = Guide.BeginShowMessageBox(Error.Player, Error.Title, Error.Text, Error.Buttons, 0, Error.Alert, null, null);
                         Error.Requested = false;
                     }
                     catch

@@ -9,7 +9,7 @@ namespace Catch_Me_If_You_Can
         Title,
         Play,
         Help,
-        SDG,
+        MIROVIA,
         Splash
     }
 

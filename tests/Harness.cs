@@ -1,0 +1,199 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Catch_Me_If_You_Can;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: InternalsVisibleTo("Catch_Me_If_You_Can.Tests")]
+
+namespace Catch_Me_If_You_Can.Tests
+{
+    /// <summary>
+    /// MonoGame runs one Game a process, so each test runs itself again in a child process, where
+    /// Play starts Game1 as Program.Main does and steps the scenario with the game, frame by frame.
+    /// </summary>
+    public abstract class Harness
+    {
+        private static string Storage_Root;
+
+        public static int Main(string[] args)
+        {
+            int dot = args[0].LastIndexOf('.');
+            Type type = typeof(Harness).Assembly.GetType(args[0].Substring(0, dot));
+            Storage_Root = Environment.GetEnvironmentVariable("XBOX_STORAGE");
+            try
+            {
+                type.GetMethod(args[0].Substring(dot + 1)).Invoke(Activator.CreateInstance(type), null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Console.Error.WriteLine(e.InnerException);
+                return 1;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The storage folder of this test's game; in the test process, a fresh one to fill first.
+        /// </summary>
+        protected string Storage
+        {
+            get { return Storage_Root ??= Directory.CreateTempSubdirectory("storage").FullName; }
+        }
+
+        protected string Save_File
+        {
+            get { return Path.Combine(Storage, "Catch_Me_Save", "Catch_Me_Save.sav"); }
+        }
+
+        /// <summary>
+        /// In the test process: runs this test in a child and fails with its output unless it ends
+        /// with exit code 0. In the child: runs the game with the scenario.
+        /// </summary>
+        protected void Play(Action<Driver> scenario, [CallerMemberName] string test = null)
+        {
+            if (Storage_Root == null || !Environment.GetCommandLineArgs().Any(a => a.EndsWith("." + test)))
+            {
+                ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+                start.ArgumentList.Add(typeof(Harness).Assembly.Location);
+                start.ArgumentList.Add(GetType().FullName + "." + test);
+                start.Environment["XBOX_STORAGE"] = Storage;
+                start.Environment["ALSOFT_DRIVERS"] = "null";
+                using Process child = Process.Start(start);
+                System.Threading.Tasks.Task<string> error = child.StandardError.ReadToEndAsync();
+                string output = child.StandardOutput.ReadToEnd();
+                if (!child.WaitForExit(600000)) child.Kill();
+                Assert.True(child.ExitCode == 0, output + error.Result);
+                return;
+            }
+            using Game1 game = new Game1();
+            Driver driver = new Driver(game, scenario);
+            game.Components.Add(driver);
+            game.Run();
+            driver.Finish();
+        }
+    }
+
+    /// <summary>
+    /// Runs the scenario on its own thread, in step with the game: the game waits in Update while
+    /// the scenario looks and presses, and the scenario waits while the game runs its frames.
+    /// </summary>
+    public class Driver : GameComponent
+    {
+        public readonly Game1 Game;
+        private readonly Thread Scenario;
+        private readonly SemaphoreSlim To_Scenario = new SemaphoreSlim(0);
+        private readonly SemaphoreSlim To_Game = new SemaphoreSlim(0);
+        private readonly StringWriter Output = new StringWriter();
+        private Exception Failure;
+        private bool Done;
+        public bool Exited;
+        public int Frame;
+
+        public Driver(Game1 game, Action<Driver> scenario) : base(game)
+        {
+            Game = game;
+            TextWriter console = Console.Out;
+            Console.SetOut(new Tee(console, Output));
+            Scenario = new Thread(() =>
+            {
+                To_Scenario.Wait();
+                try { scenario(this); }
+                catch (Exception e) { Failure = e; }
+                Done = true;
+                To_Game.Release();
+            }) { IsBackground = true };
+            Scenario.Start();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            Frame++;
+            if (Done) return;
+            To_Scenario.Release();
+            To_Game.Wait();
+            if (Done && !Exited) Game.Exit();
+        }
+
+        public void Finish()
+        {
+            Exited = true;
+            if (!Done) To_Scenario.Release();
+            Scenario.Join();
+            if (Failure != null) throw new Exception("Scenario failed at frame " + Frame + "\n" + Output, Failure);
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count && !Exited; i++)
+            {
+                To_Game.Release();
+                To_Scenario.Wait();
+            }
+        }
+
+        public void Until(Func<bool> condition, string what, int max = 3000)
+        {
+            for (int i = 0; !condition(); i++)
+            {
+                if (i >= max || Exited) throw new TimeoutException("Waited " + i + " frames for " + what);
+                Frames(1);
+            }
+        }
+
+        public void Hold(Buttons button, bool down = true)
+        {
+            if (down) VirtualController.Held.Add(button);
+            else VirtualController.Held.Remove(button);
+        }
+
+        public void Press(Buttons button, int frames = 4)
+        {
+            Hold(button);
+            Frames(frames);
+            Hold(button, false);
+            Frames(frames);
+        }
+
+        public T Get<T>(string field)
+        {
+            return (T)typeof(Game1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+        }
+
+        public object Get(string field)
+        {
+            return Get<object>(field);
+        }
+
+        public void Set(string field, object value)
+        {
+            typeof(Game1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game, value);
+        }
+
+        public string State
+        {
+            get { return Get("State").ToString(); }
+        }
+
+        public string Printed
+        {
+            get { return Output.ToString(); }
+        }
+
+        private class Tee : TextWriter
+        {
+            private readonly TextWriter A, B;
+            public Tee(TextWriter a, TextWriter b) { A = a; B = b; }
+            public override System.Text.Encoding Encoding { get { return A.Encoding; } }
+            public override void Write(char value) { A.Write(value); lock (B) B.Write(value); }
+            public override void WriteLine(string value) { A.WriteLine(value); lock (B) B.WriteLine(value); }
+        }
+    }
+}
