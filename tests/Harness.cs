@@ -11,8 +11,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
-[assembly: InternalsVisibleTo("Catch_Me_If_You_Can.Tests")]
-
 namespace Catch_Me_If_You_Can.Tests
 {
     /// <summary>
@@ -21,16 +19,17 @@ namespace Catch_Me_If_You_Can.Tests
     /// </summary>
     public abstract class Harness
     {
-        private static string Storage_Root;
+        private static bool Child;
+        private string Storage_Root;
 
         public static int Main(string[] args)
         {
             int dot = args[0].LastIndexOf('.');
             Type type = typeof(Harness).Assembly.GetType(args[0].Substring(0, dot));
-            Storage_Root = Environment.GetEnvironmentVariable("XBOX_STORAGE");
+            Child = true;
             try
             {
-                type.GetMethod(args[0].Substring(dot + 1)).Invoke(Activator.CreateInstance(type), null);
+                type.GetMethod(args[0].Substring(dot + 1)).Invoke(Activator.CreateInstance(type), args.Skip(1).Select(a => (object)int.Parse(a)).ToArray());
             }
             catch (TargetInvocationException e)
             {
@@ -41,11 +40,11 @@ namespace Catch_Me_If_You_Can.Tests
         }
 
         /// <summary>
-        /// The storage folder of this test's game; in the test process, a fresh one to fill first.
+        /// The storage folder of this test's game: a fresh one, which the test may fill first.
         /// </summary>
         protected string Storage
         {
-            get { return Storage_Root ??= Directory.CreateTempSubdirectory("storage").FullName; }
+            get { return Storage_Root ??= Child ? Environment.GetEnvironmentVariable("XBOX_STORAGE") : Directory.CreateTempSubdirectory("storage").FullName; }
         }
 
         protected string Save_File
@@ -53,17 +52,24 @@ namespace Catch_Me_If_You_Can.Tests
             get { return Path.Combine(Storage, "Catch_Me_Save", "Catch_Me_Save.sav"); }
         }
 
+        protected void Write_Save(int level)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Save_File));
+            File.WriteAllText(Save_File, "<?xml version=\"1.0\"?><SaveGameData><Level>" + level + "</Level></SaveGameData>");
+        }
+
         /// <summary>
         /// In the test process: runs this test in a child and fails with its output unless it ends
         /// with exit code 0. In the child: runs the game with the scenario.
         /// </summary>
-        protected void Play(Action<Driver> scenario, [CallerMemberName] string test = null)
+        protected void Play(Action<Driver> scenario, int? argument = null, [CallerMemberName] string test = null)
         {
-            if (Storage_Root == null || !Environment.GetCommandLineArgs().Any(a => a.EndsWith("." + test)))
+            if (!Child)
             {
                 ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
                 start.ArgumentList.Add(typeof(Harness).Assembly.Location);
                 start.ArgumentList.Add(GetType().FullName + "." + test);
+                if (argument != null) start.ArgumentList.Add(argument.ToString());
                 start.Environment["XBOX_STORAGE"] = Storage;
                 start.Environment["ALSOFT_DRIVERS"] = "null";
                 using Process child = Process.Start(start);
@@ -152,6 +158,78 @@ namespace Catch_Me_If_You_Can.Tests
         {
             if (down) VirtualController.Held.Add(button);
             else VirtualController.Held.Remove(button);
+            VirtualController.Update();
+        }
+
+        /// <summary>
+        /// Claims the game with Start on the first pad, answers the Sign In box and the sign-in
+        /// pane with A, and waits for the title menu.
+        /// </summary>
+        public void To_Menu()
+        {
+            Until(() => State == "Title" && Get<int>("Fade") == 0, "the title");
+            Press(Buttons.Start);
+            Until(() => Guide.IsVisible, "the Sign In box");
+            Press(Buttons.A);
+            Until(() => Guide.IsVisible, "the sign-in pane");
+            Press(Buttons.A);
+            Until(() => Get<bool>("DataLoaded") && Get<int>("SaveGameRequested") == 0, "the title menu");
+        }
+
+        /// <summary>
+        /// Begins the level and plays it as a player would, jumping walls, gaps and kill tiles,
+        /// vaulting and sliding where the level asks, until the end-of-level prompt.
+        /// </summary>
+        public void Run_Level()
+        {
+            Until(() => State == "Play" && Get<int>("Fade") == 0, "the level");
+            Press(Buttons.A);
+            while (!(Man<bool>(0, "Is_TakeDown") && Get<float>("Slow") == 0))
+            {
+                Assert.False(Man<bool>(1, "Is_Hit"), "The other runner crashed in level " + Get<int>("Level") + " at X " + Get<float>("X"));
+                Assert.False(Man<bool>(0, "Is_Hit"), "The player crashed in level " + Get<int>("Level") + " at X " + Get<float>("X"));
+                Hold(Buttons.A, false);
+                Hold(Buttons.B, false);
+                Buttons move = Next_Move();
+                if (move != 0) Hold(move);
+                Frames(1);
+            }
+            Hold(Buttons.A, false);
+            Hold(Buttons.B, false);
+        }
+
+        private Buttons Next_Move()
+        {
+            if (Man<bool>(0, "Is_Jumping") || Man<bool>(0, "Is_Rolling") || Man<bool>(0, "Is_Sliding") || Man<bool>(0, "Is_Vaulting") || Man<bool>(0, "Is_TakeDown")) return 0;
+            float x = Get<float>("X");
+            float feet = Man<Vector2>(0, "Position").Y + 64;
+            System.Collections.IList tiles = Get<System.Collections.IList>("Tile");
+            if (Man<bool>(0, "Ok_To_Vault") && Of<Vector2>(tiles[Man<int>(0, "Vault_Tile")], "Position").X + x - 192 <= 20) return Buttons.A;
+            bool ground = false;
+            foreach (object tile in tiles)
+            {
+                if (Of<bool>(tile, "Is_Toggle") && Of<bool>(tile, "Off_To_On") != Of<bool>(tile, "Is_Toggled")) continue;
+                Vector2 at = Of<Vector2>(tile, "Position");
+                float ahead = at.X + x - 192;
+                string type = Of<object>(tile, "Type").ToString();
+                // The ground just past the feet: missing, or a kill tile, is jumped.
+                if (at.Y == feet && type != "Kill" && ahead <= 12 && ahead >= -20) ground = true;
+                if (ahead < -2 || ahead > 20) continue;
+                if (type == "Duck" && at.Y == 552 && feet == 616) return Buttons.B;
+                if (type != "Vault" && at.Y == feet - 32) return Buttons.A;
+            }
+            if (!ground) return Buttons.A;
+            return 0;
+        }
+
+        public T Of<T>(object item, string field)
+        {
+            return (T)item.GetType().GetField(field).GetValue(item);
+        }
+
+        public T Man<T>(int runner, string field)
+        {
+            return Of<T>(Get<Array>("Man").GetValue(runner), field);
         }
 
         public void Press(Buttons button, int frames = 4)
