@@ -101,6 +101,7 @@ namespace Catch_Me_If_You_Can.Tests
         private Exception Failure;
         private bool Done;
         public bool Exited;
+        public bool Rolled;
         public int Frame;
 
         public Driver(Game1 game, Action<Driver> scenario) : base(game)
@@ -183,17 +184,20 @@ namespace Catch_Me_If_You_Can.Tests
         public void Run_Level()
         {
             Until(() => State == "Play" && Get<int>("Fade") == 0, "the level");
+            // The game counts frames, not time, so the level runs as fast as frames are drawn.
+            Game.IsFixedTimeStep = false;
             Press(Buttons.A);
             while (!(Man<bool>(0, "Is_TakeDown") && Get<float>("Slow") == 0))
             {
-                Assert.False(Man<bool>(1, "Is_Hit"), "The other runner crashed in level " + Get<int>("Level") + " at X " + Get<float>("X"));
-                Assert.False(Man<bool>(0, "Is_Hit"), "The player crashed in level " + Get<int>("Level") + " at X " + Get<float>("X"));
+                for (int i = 0; i < 2; i++) Assert.False(Man<bool>(i, "Is_Hit"), "Runner " + i + " crashed in level " + Get<int>("Level") + " at column " + (int)(Man<Vector2>(i, "Position").X - Get<float>("X") - 128) / 32);
                 Hold(Buttons.A, false);
                 Hold(Buttons.B, false);
                 Buttons move = Next_Move();
                 if (move != 0) Hold(move);
                 Frames(1);
+                Rolled |= Man<bool>(0, "Is_Rolling");
             }
+            Game.IsFixedTimeStep = true;
             Hold(Buttons.A, false);
             Hold(Buttons.B, false);
         }

@@ -24,8 +24,6 @@ namespace Catch_Me_If_You_Can.Tests
             Play(d =>
             {
                 Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode = false;
-                // The game counts frames, not time, so the level runs as fast as frames are drawn.
-                d.Game.IsFixedTimeStep = false;
                 d.To_Menu();
                 d.Press(Microsoft.Xna.Framework.Input.Buttons.A);
                 d.Run_Level();
