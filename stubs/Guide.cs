@@ -1,6 +1,6 @@
 // Stand-in for the Xbox Guide: message boxes, the sign-in pane, the storage device selector and
 // the Marketplace. A box or pane is shown in the window title and on standard output, and is
-// answered by fresh presses on a pad, as on the console.
+// answered by presses on a pad.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +31,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         private static bool Sign_In_Open;
         private static string Game_Title;
         private static readonly GamePadState[] Last = new GamePadState[4];
+        private static readonly HashSet<Buttons>[] Pressed = { new HashSet<Buttons>(), new HashSet<Buttons>(), new HashSet<Buttons>(), new HashSet<Buttons>() };
 
         /// <summary>
         /// No purchase can happen here, so the game stays a trial; only a test may set it.
@@ -94,23 +95,21 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             for (int i = 0; i < 4; i++)
             {
-                GamePadState now = GamePad.GetState((PlayerIndex)i);
-                GamePadState last = Last[i];
-                Last[i] = now;
+                Buttons click = Click(i);
                 if (Box != null && i == (int)Box.Player)
                 {
-                    if (Fresh(now, last, Buttons.A)) Close_Box(Box.Focus);
-                    else if (Fresh(now, last, Buttons.B)) Close_Box(null);
-                    else if (Fresh(now, last, Buttons.DPadUp) && Box.Focus > 0) { Box.Focus--; Show_Box(); }
-                    else if (Fresh(now, last, Buttons.DPadDown) && Box.Focus < Box.Buttons.Count - 1) { Box.Focus++; Show_Box(); }
+                    if (click == Buttons.A) Close_Box(Box.Focus);
+                    else if (click == Buttons.B) Close_Box(null);
+                    else if (click == Buttons.DPadUp && Box.Focus > 0) { Box.Focus--; Show_Box(); }
+                    else if (click == Buttons.DPadDown && Box.Focus < Box.Buttons.Count - 1) { Box.Focus++; Show_Box(); }
                 }
-                else if (Sign_In_Open && Fresh(now, last, Buttons.A))
+                else if (Sign_In_Open && click == Buttons.A)
                 {
                     Gamer.SignedInGamers[(PlayerIndex)i] = new SignedInGamer(Environment.UserName);
                     Close("Signed in " + Environment.UserName + " on controller " + (i + 1));
                     Sign_In_Open = false;
                 }
-                else if (Sign_In_Open && Fresh(now, last, Buttons.B))
+                else if (Sign_In_Open && click == Buttons.B)
                 {
                     Close("Sign In closed");
                     Sign_In_Open = false;
@@ -118,9 +117,21 @@ namespace Microsoft.Xna.Framework.GamerServices
             }
         }
 
-        private static bool Fresh(GamePadState now, GamePadState last, Buttons button)
+        /// <summary>
+        /// A button answers when it is released after a press made while the Guide was open, so
+        /// the game never sees the press that answered.
+        /// </summary>
+        private static Buttons Click(int pad)
         {
-            return now.IsButtonDown(button) && !last.IsButtonDown(button);
+            GamePadState now = GamePad.GetState((PlayerIndex)pad);
+            Buttons click = 0;
+            foreach (Buttons button in new[] { Buttons.A, Buttons.B, Buttons.DPadUp, Buttons.DPadDown })
+            {
+                if (now.IsButtonDown(button) && Last[pad].IsButtonUp(button)) Pressed[pad].Add(button);
+                if (now.IsButtonUp(button) && Pressed[pad].Remove(button)) click = button;
+            }
+            Last[pad] = now;
+            return click;
         }
 
         /// <summary>
@@ -128,7 +139,11 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         private static void Open()
         {
-            for (int i = 0; i < 4; i++) Last[i] = GamePad.GetState((PlayerIndex)i);
+            for (int i = 0; i < 4; i++)
+            {
+                Last[i] = GamePad.GetState((PlayerIndex)i);
+                Pressed[i].Clear();
+            }
             if (Game != null) Game_Title = Game.Window.Title;
         }
 

@@ -80,6 +80,9 @@ namespace Catch_Me_If_You_Can.Tests
                 return;
             }
             using Game1 game = new Game1();
+            // The game counts frames, not time. One update a frame, each after SDL's events, lets
+            // every press be seen, and the game runs as fast as frames are drawn.
+            game.IsFixedTimeStep = false;
             Driver driver = new Driver(game, scenario);
             game.Components.Add(driver);
             game.Run();
@@ -184,8 +187,6 @@ namespace Catch_Me_If_You_Can.Tests
         public void Run_Level()
         {
             Until(() => State == "Play" && Get<int>("Fade") == 0, "the level");
-            // The game counts frames, not time, so the level runs as fast as frames are drawn.
-            Game.IsFixedTimeStep = false;
             Press(Buttons.A);
             while (!(Man<bool>(0, "Is_TakeDown") && Get<float>("Slow") == 0))
             {
@@ -197,7 +198,6 @@ namespace Catch_Me_If_You_Can.Tests
                 Frames(1);
                 Rolled |= Man<bool>(0, "Is_Rolling");
             }
-            Game.IsFixedTimeStep = true;
             Hold(Buttons.A, false);
             Hold(Buttons.B, false);
         }
