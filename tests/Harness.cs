@@ -102,6 +102,7 @@ namespace Catch_Me_If_You_Can.Tests
         private readonly SemaphoreSlim To_Game = new SemaphoreSlim(0);
         private readonly StringWriter Output = new StringWriter();
         private Exception Failure;
+        private Action Pending;
         private bool Done;
         public bool Exited;
         public bool Rolled;
@@ -126,9 +127,14 @@ namespace Catch_Me_If_You_Can.Tests
         public override void Update(GameTime gameTime)
         {
             Frame++;
-            if (Done) return;
-            To_Scenario.Release();
-            To_Game.Wait();
+            while (!Done)
+            {
+                To_Scenario.Release();
+                To_Game.Wait();
+                if (Pending == null) break;
+                Pending();
+                Pending = null;
+            }
             if (Done && !Exited) Game.Exit();
         }
 
@@ -147,6 +153,16 @@ namespace Catch_Me_If_You_Can.Tests
                 To_Game.Release();
                 To_Scenario.Wait();
             }
+        }
+
+        /// <summary>
+        /// Runs what must run on the game's thread, such as reading a texture.
+        /// </summary>
+        public void On_Game(Action action)
+        {
+            Pending = action;
+            To_Game.Release();
+            To_Scenario.Wait();
         }
 
         public void Until(Func<bool> condition, string what, int max = 3000)
