@@ -96,7 +96,7 @@ namespace Catch_Me_If_You_Can.Tests
     /// </summary>
     public class Driver : GameComponent
     {
-        public readonly Game1 Game;
+        public new readonly Game1 Game;
         private readonly Thread Scenario;
         private readonly SemaphoreSlim To_Scenario = new SemaphoreSlim(0);
         private readonly SemaphoreSlim To_Game = new SemaphoreSlim(0);

@@ -16,7 +16,11 @@ namespace Catch_Me_If_You_Can.Tests
             {
                 d.To_Menu();
                 d.Press(Buttons.X);
+                // The state swaps only once the fade has reached full black.
+                Assert.Equal("Title", d.State);
+                Assert.True(d.Get<int>("Fade") > 0);
                 d.Until(() => d.State == "Help", "How To Play");
+                Assert.Equal(240, d.Get<int>("Fade"));
                 d.Until(() => d.Get<int>("Fade") == 0, "the fade");
                 d.Press(Buttons.B);
                 d.Until(() => d.State == "Title" && d.Get<int>("Fade") == 0, "the title");

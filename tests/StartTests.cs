@@ -12,6 +12,8 @@ namespace Catch_Me_If_You_Can.Tests
             {
                 Assert.Equal("Load", d.State);
                 d.Until(() => d.State == "Splash", "the splash");
+                d.Frames(10);
+                Assert.True(d.Get<float>("Coin") > 0);
                 d.Until(() => d.State == "Title", "the title");
                 Assert.True(d.Get<bool>("Press_Start"));
                 d.Frames(30);

@@ -59,7 +59,10 @@ namespace Catch_Me_If_You_Can.Tests
                 d.Until(() => d.State == "Title" && d.Get<int>("Fade") == 0, "the title");
                 Assert.Equal(3, d.Get<int>("Level"));
                 d.Press(Buttons.LeftShoulder);
-                Assert.Contains("Guide: WARNING: DELETE SAVE FILE?", d.Printed);
+                Assert.Contains("Guide: WARNING: DELETE SAVE FILE? (Warning) [> Cancel] [Delete SAVE file]", d.Printed);
+                d.Press(Buttons.A);
+                Assert.Equal(3, d.Get<int>("Level"));
+                d.Press(Buttons.LeftShoulder);
                 d.Press(Buttons.DPadDown);
                 d.Press(Buttons.A);
                 d.Until(() => d.Get<int>("SaveGameRequested") == 0, "the save");
