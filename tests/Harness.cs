@@ -182,10 +182,10 @@ namespace Catch_Me_If_You_Can.Tests
         }
 
         /// <summary>
-        /// Claims the game with Start on the first pad, answers the Sign In box and the sign-in
-        /// pane with A, and waits for the title menu.
+        /// Claims the game with Start on the first pad and answers the Sign In box and the sign-in
+        /// pane with A.
         /// </summary>
-        public void To_Menu()
+        public void Sign_In()
         {
             Until(() => State == "Title" && Get<int>("Fade") == 0, "the title");
             Press(Buttons.Start);
@@ -193,7 +193,22 @@ namespace Catch_Me_If_You_Can.Tests
             Press(Buttons.A);
             Until(() => Guide.IsVisible, "the sign-in pane");
             Press(Buttons.A);
+        }
+
+        public void To_Menu()
+        {
+            Sign_In();
             Until(() => Get<bool>("DataLoaded") && Get<int>("SaveGameRequested") == 0, "the title menu");
+        }
+
+        /// <summary>
+        /// From the title menu, A fades to the next level.
+        /// </summary>
+        public void To_Level()
+        {
+            To_Menu();
+            Press(Buttons.A);
+            Until(() => State == "Play" && Get<int>("Fade") == 0, "the level");
         }
 
         /// <summary>

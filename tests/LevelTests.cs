@@ -49,9 +49,7 @@ namespace Catch_Me_If_You_Can.Tests
             Play(d =>
             {
                 Guide.IsTrialMode = false;
-                d.To_Menu();
-                d.Press(Buttons.A);
-                d.Until(() => d.State == "Play", "the level");
+                d.To_Level();
                 Check_Build(d, level);
                 d.Run_Level();
                 Assert.Equal(level, d.Get<int>("Level"));

@@ -15,9 +15,7 @@ namespace Catch_Me_If_You_Can.Tests
         {
             Play(d =>
             {
-                d.To_Menu();
-                d.Press(Buttons.A);
-                d.Until(() => d.State == "Play", "the level");
+                d.To_Level();
                 Assert.Equal(1, d.Get<int>("Level"));
                 Assert.Equal("tutorial1", d.Get<Cue>("VO_Tutorial").Name);
                 d.Run_Level();
@@ -35,8 +33,7 @@ namespace Catch_Me_If_You_Can.Tests
             Write_Save(3);
             Play(d =>
             {
-                d.To_Menu();
-                d.Press(Buttons.A);
+                d.To_Level();
                 d.Run_Level();
                 Assert.Equal(4, d.Get<int>("Level"));
                 Assert.True(d.Rolled);
@@ -52,9 +49,7 @@ namespace Catch_Me_If_You_Can.Tests
         {
             Play(d =>
             {
-                d.To_Menu();
-                d.Press(Buttons.A);
-                d.Until(() => d.State == "Play" && d.Get<int>("Fade") == 0, "the level");
+                d.To_Level();
                 d.Press(Buttons.A);
                 d.Until(() => d.Man<bool>(0, "Is_Hit"), "the crash");
                 object wall = d.Get<IList>("Tile")[d.Get<int>("Flash_Tile")];
@@ -77,9 +72,7 @@ namespace Catch_Me_If_You_Can.Tests
         {
             Play(d =>
             {
-                d.To_Menu();
-                d.Press(Buttons.A);
-                d.Until(() => d.State == "Play" && d.Get<int>("Fade") == 0, "the level");
+                d.To_Level();
                 d.Press(Buttons.A);
                 d.Press(Buttons.Start);
                 Assert.True(d.Get<bool>("Pause"));
@@ -109,9 +102,7 @@ namespace Catch_Me_If_You_Can.Tests
             Write_Save(3);
             Play(d =>
             {
-                d.To_Menu();
-                d.Press(Buttons.A);
-                d.Until(() => d.State == "Play" && d.Get<int>("Fade") == 0, "the level");
+                d.To_Level();
                 Assert.Equal(4, d.Get<int>("Level"));
                 d.Press(Buttons.Back);
                 d.Press(Buttons.DPadDown);

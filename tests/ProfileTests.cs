@@ -38,11 +38,7 @@ namespace Catch_Me_If_You_Can.Tests
         {
             Play(d =>
             {
-                d.Until(() => d.State == "Title" && d.Get<int>("Fade") == 0, "the title");
-                d.Press(Buttons.Start);
-                d.Press(Buttons.A);
-                d.Until(() => Guide.IsVisible, "the sign-in pane");
-                d.Press(Buttons.A);
+                d.Sign_In();
                 d.Until(() => d.Get<int>("SaveGameRequested") > 0, "SAVING");
                 Assert.False(File.Exists(Save_File) && File.ReadAllText(Save_File).Contains("<Level>"));
                 d.Until(() => d.Get<int>("SaveGameRequested") == 0, "the save");
@@ -71,11 +67,7 @@ namespace Catch_Me_If_You_Can.Tests
             File.WriteAllText(Save_File, "<SaveGameData><Level>4");
             Play(d =>
             {
-                d.Until(() => d.State == "Title" && d.Get<int>("Fade") == 0, "the title");
-                d.Press(Buttons.Start);
-                d.Press(Buttons.A);
-                d.Until(() => Guide.IsVisible, "the sign-in pane");
-                d.Press(Buttons.A);
+                d.Sign_In();
                 d.Until(() => d.Printed.Contains("Guide: FILE LOAD ERROR"), "FILE LOAD ERROR");
                 Assert.True(d.Get<bool>("Press_Start"));
                 d.Press(Buttons.A);
@@ -94,9 +86,7 @@ namespace Catch_Me_If_You_Can.Tests
             Write_Save(2);
             Play(d =>
             {
-                d.To_Menu();
-                d.Press(Buttons.A);
-                d.Until(() => d.State == "Play" && d.Get<int>("Fade") == 0, "the level");
+                d.To_Level();
 
                 VirtualController.Detach();
                 d.Until(() => Guide.IsVisible, "the controller box");

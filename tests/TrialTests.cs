@@ -45,8 +45,7 @@ namespace Catch_Me_If_You_Can.Tests
             Play(d =>
             {
                 Guide.IsTrialMode = false;
-                d.To_Menu();
-                d.Press(Buttons.A);
+                d.To_Level();
                 d.Run_Level();
                 d.Press(Buttons.A);
                 Assert.True(d.Get<int>("SaveGameRequested") > 0);
@@ -78,8 +77,7 @@ namespace Catch_Me_If_You_Can.Tests
             Play(d =>
             {
                 Guide.IsTrialMode = false;
-                d.To_Menu();
-                d.Press(Buttons.A);
+                d.To_Level();
                 d.Run_Level();
                 Assert.Equal(30, d.Get<int>("Level"));
                 d.Press(Buttons.A);
