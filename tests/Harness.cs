@@ -280,19 +280,10 @@ namespace Catch_Me_If_You_Can.Tests
             return (T)typeof(Game1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
         }
 
-        public object Get(string field)
-        {
-            return Get<object>(field);
-        }
-
-        public void Set(string field, object value)
-        {
-            typeof(Game1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game, value);
-        }
 
         public string State
         {
-            get { return Get("State").ToString(); }
+            get { return Get<object>("State").ToString(); }
         }
 
         public string Printed

@@ -47,7 +47,7 @@ namespace Catch_Me_If_You_Can.Tests
                 d.To_Menu();
                 d.Press(Buttons.Y);
                 d.Until(() => d.State == "MIROVIA" && d.Get<int>("Fade") == 0, "the gallery");
-                object gallery = d.Get("MIROVIA");
+                object gallery = d.Get<object>("MIROVIA");
                 int image() => d.Of<int>(gallery, "Image");
                 Assert.Equal(14, image());
                 d.Press(Buttons.DPadRight);
