@@ -1330,7 +1330,7 @@ namespace Catch_Me_If_You_Can
                 {
                     Man[i].Position.Y += Man[i].Gravity;
                     // Falling below the screen counts as a crash with no tile to flash.
-                    if (Man[i].Position.Y > 720) Man_Init_Boom(i, -1);
+                    if (Man[i].Position.Y > 720 && !Man[i].Is_Hit) Man_Init_Boom(i, -1);
 
                     if (i == 0)
                     {
@@ -2081,7 +2081,7 @@ namespace Catch_Me_If_You_Can
                                 // Both branches leave filestream and container open, so they are
                                 // closed here once for either path. An exception thrown by
                                 // File.Open in the CreateNew branch is not caught here.
-                                filestream.Close();
+                                if (filestream != null) filestream.Close();
                                 container.Dispose();
                             }
                         }
@@ -2116,7 +2116,7 @@ namespace Catch_Me_If_You_Can
                         {
                             try
                             {
-                                StorageContainer container = storagedevice.OpenContainer(File_Name);
+                                container = storagedevice.OpenContainer(File_Name);
                                 string filename = Path.Combine(container.Path, File_Name + ".sav");
                                 
                                 // FileMode.Create truncates any existing file, so a shorter XML
@@ -2136,7 +2136,11 @@ namespace Catch_Me_If_You_Can
                             }
                             catch 
                             {
-
+                                // A failed write still releases the file and the container, so a
+                                // later save can open them, and tells the player nothing was saved.
+                                if (filestream != null) filestream.Close();
+                                if (container != null) container.Dispose();
+                                Error_Call((PlayerIndex)Primary_Pad, "FILE SAVE ERROR", "The game could not be saved to the Storage Device.", new List<string> { "Ok" }, MessageBoxIcon.Warning);
                             }
                         }
                     }

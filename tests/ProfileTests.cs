@@ -60,20 +60,27 @@ namespace Catch_Me_If_You_Can.Tests
             });
         }
 
-        [Fact]
-        public void Corrupt_Save_Shows_File_Load_Error_And_Returns_To_Press_Start()
+        /// <summary>
+        /// A save that does not parse, and a good one that another program holds open, so the
+        /// game's first load cannot open it at all.
+        /// </summary>
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void Corrupt_Or_Locked_Save_Shows_File_Load_Error_And_Returns_To_Press_Start(int locked)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Save_File));
-            File.WriteAllText(Save_File, "<SaveGameData><Level>4");
+            Write_Save(4);
+            if (locked == 0) File.WriteAllText(Save_File, "<SaveGameData><Level>4");
             Play(d =>
             {
+                using FileStream held = locked == 1 ? new FileStream(Save_File, FileMode.Open, FileAccess.ReadWrite, FileShare.None) : null;
                 d.Sign_In();
                 d.Until(() => d.Printed.Contains("Guide: FILE LOAD ERROR"), "FILE LOAD ERROR");
                 Assert.True(d.Get<bool>("Press_Start"));
                 d.Press(Buttons.A);
                 Assert.False(Guide.IsVisible);
                 Assert.Equal(0, d.Get<int>("Level"));
-            });
+            }, locked);
         }
 
         /// <summary>
