@@ -503,23 +503,23 @@ namespace Catch_Me_If_You_Can
                             // small per-colour lead. Because the camera offset X goes negative as
                             // the level scrolls, a trigger fires when X passes this value. For
                             // example, column 10 in blue gives -336.
-                            AI_Action.Add(new action((int)(-i * 32) - 16, true));
+                            AI_Action.Add(new action(-i * 32 - 16, true));
                         }
                         else if (id_AI[i + j * image_level[Level].Width] == Color.Cyan)
                         {
-                            AI_Action.Add(new action((int)(-i * 32) - 24, true));
+                            AI_Action.Add(new action(-i * 32 - 24, true));
                         }
                         else if (id_AI[i + j * image_level[Level].Width] == Color.Magenta)
                         {
-                            AI_Action.Add(new action((int)(-i * 32) - 0, true));
+                            AI_Action.Add(new action(-i * 32 - 0, true));
                         }
                         else if (id_AI[i + j * image_level[Level].Width] == Color.Yellow)
                         {
-                            AI_Action.Add(new action((int)(-i * 32) - 24, true));
+                            AI_Action.Add(new action(-i * 32 - 24, true));
                         }
                         else if (id_AI[i + j * image_level[Level].Width] == new Color(255, 128, 0))
                         {
-                            AI_Action.Add(new action((int)(-i * 32) - 0, false));
+                            AI_Action.Add(new action(-i * 32 - 0, false));
                         }
                     }
                 }
@@ -586,7 +586,7 @@ namespace Catch_Me_If_You_Can
             }
             // The tile that caused a crash blinks red, on for half of each Flash_Max cycle.
             if (Flash_Tile > -1) { if (Flash < Flash_Max / 2) spriteBatch.Draw(Tile[Flash_Tile].Image, new Vector2(Tile[Flash_Tile].Position.X + X, Tile[Flash_Tile].Position.Y), Color.Red); }
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < Man.Length; i++)
             {
                 // Vault and slide prompts mark the tile chosen by Man_Detect_Tile. Vault_Tile and
                 // Duck_Tile are valid only while the matching Ok_ flag is set.
@@ -806,7 +806,7 @@ namespace Catch_Me_If_You_Can
         {
             MIROVIA.Image = image_covers.Length / 2;
             MIROVIA.Width = 1152 / image_covers.Length;
-            MIROVIA.Scale = (float)MIROVIA.Width / 1280;
+            MIROVIA.Scale = MIROVIA.Width / 1280;
         }
 
         private void MIROVIA_Nav()
@@ -939,7 +939,7 @@ namespace Catch_Me_If_You_Can
             int high = 300;
             int low = 154;
 
-            spriteBatch.Draw(image_mirovia_back, Vector2.Zero, new Color(255, 255, 255, 255));
+            spriteBatch.Draw(image_mirovia_back, Vector2.Zero, Color.White);
 
             spriteBatch.Draw(image_mirovia_coin, new Vector2(640, 360 + 107), null, Color.White, MathHelper.ToRadians(Coin), new Vector2(image_mirovia_coin.Width / 2, image_mirovia_coin.Height / 2), 1f, SpriteEffects.None, 0f);
             spriteBatch.Draw(image_mirovia_logo, new Vector2(640, 360 + 107), null, Color.White, 0f, new Vector2(image_mirovia_logo.Width / 2, image_mirovia_logo.Height / 2), 1f, SpriteEffects.None, 0f);
@@ -1036,7 +1036,7 @@ namespace Catch_Me_If_You_Can
                 {
                     if (!Try_Again)
                     {
-                        for (int i = 0; i < 2; i++)
+                        for (int i = 0; i < Man.Length; i++)
                         {
                             if (i == 0)
                             {
@@ -1320,7 +1320,7 @@ namespace Catch_Me_If_You_Can
         /// </summary>
         private void Man_Move()
         {
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < Man.Length; i++)
             {
                 if (Man[0].Is_Hit)
                 {
@@ -1398,7 +1398,7 @@ namespace Catch_Me_If_You_Can
 
         private void Man_Draw()
         {
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < Man.Length; i++)
             {
 
                 if (!Begin)
@@ -1455,7 +1455,7 @@ namespace Catch_Me_If_You_Can
         /// </summary>
         private void Man_Detect_Tile()
         {
-            for (int j = 0; j < 2; j++)
+            for (int j = 0; j < Man.Length; j++)
             {
                 if (!Man[j].Is_Hit)
                 {
@@ -1604,7 +1604,7 @@ namespace Catch_Me_If_You_Can
                 }
             }
 
-            for (int j = 0; j < 2; j++)
+            for (int j = 0; j < Man.Length; j++)
             {
                 Man[j].Ok_To_Vault = false;
                 Man[j].Ok_To_Duck = false;
