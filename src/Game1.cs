@@ -146,7 +146,7 @@ namespace Catch_Me_If_You_Can
 
         private Texture2D[] image_level = new Texture2D[31];
         private Texture2D[] image_AI = new Texture2D[31];
-        private float G = 0;
+        private float Peak_Gravity = 0;
 
         public Game1()
         {
@@ -1361,7 +1361,7 @@ namespace Catch_Me_If_You_Can
                     // capped at 24 px per frame. The lunge uses a gentler 0.25 per frame without a
                     // cap.
                     if (Man[i].Is_TakeDown) Man[i].Gravity += 0.25f; else if (Man[i].Gravity < 24) Man[i].Gravity += 1f;
-                    if (Man[0].Gravity > G) G = Man[0].Gravity;
+                    if (Man[0].Gravity > Peak_Gravity) Peak_Gravity = Man[0].Gravity;
 
                     if (Man[i].Vault_Counter > 0) Man[i].Vault_Counter--;
                     if (Man[i].Roll_Counter > 0) Man[i].Roll_Counter--;
@@ -1747,33 +1747,33 @@ namespace Catch_Me_If_You_Can
         {
             int l1 = 1280 - 560;
             int l2 = l1 + 30;
-            int ss = 40;
+            int ySpace = 40;
             int top = 290;
 
             spriteBatch.Draw(image_control_a, new Vector2(l1, top), null, Color.White, 0f, new Vector2(image_control_a.Width / 2, image_control_a.Height / 2), 1f, SpriteEffects.None, 0f);
             if (Level == 0) spriteBatch.DrawString(Font, "Play", new Vector2(l2, top), Color.Black, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
             else spriteBatch.DrawString(Font, "Continue", new Vector2(l2, top), Color.Black, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
-            spriteBatch.Draw(image_control_x, new Vector2(l1, top + ss), null, Color.White, 0f, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0f);
-            spriteBatch.DrawString(Font, "How To Play", new Vector2(l2, top + ss), Color.Black, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
-            spriteBatch.Draw(image_control_y, new Vector2(l1, top + ss * 2), null, Color.White, 0f, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0f);
-            spriteBatch.DrawString(Font, "Bluefin Studio", new Vector2(l2, top + ss * 2), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
+            spriteBatch.Draw(image_control_x, new Vector2(l1, top + ySpace), null, Color.White, 0f, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(Font, "How To Play", new Vector2(l2, top + ySpace), Color.Black, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
+            spriteBatch.Draw(image_control_y, new Vector2(l1, top + ySpace * 2), null, Color.White, 0f, new Vector2(image_control_x.Width / 2, image_control_x.Height / 2), 1f, SpriteEffects.None, 0f);
+            spriteBatch.DrawString(Font, "Bluefin Studio", new Vector2(l2, top + ySpace * 2), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
             if (Guide.IsTrialMode)
             {
-                spriteBatch.Draw(image_control_b, new Vector2(l1, top + ss * 3), null, Color.White, 0f, new Vector2(image_control_b.Width / 2, image_control_b.Height / 2), 1f, SpriteEffects.None, 0f);
-                if (Music_Is_On) spriteBatch.DrawString(Font, "Music (on)", new Vector2(l2, top + ss * 3), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
-                else spriteBatch.DrawString(Font, "Music (off)", new Vector2(l2, top + ss * 3), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
-                spriteBatch.Draw(image_control_lb, new Vector2(l1, top + ss * 4), null, Color.White, 0f, new Vector2(image_control_lb.Width / 2, image_control_lb.Height / 2), 1f, SpriteEffects.None, 0f);
-                spriteBatch.DrawString(Font, "Unlock Full Game", new Vector2(l2, top + ss * 4), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
+                spriteBatch.Draw(image_control_b, new Vector2(l1, top + ySpace * 3), null, Color.White, 0f, new Vector2(image_control_b.Width / 2, image_control_b.Height / 2), 1f, SpriteEffects.None, 0f);
+                if (Music_Is_On) spriteBatch.DrawString(Font, "Music (on)", new Vector2(l2, top + ySpace * 3), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
+                else spriteBatch.DrawString(Font, "Music (off)", new Vector2(l2, top + ySpace * 3), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
+                spriteBatch.Draw(image_control_lb, new Vector2(l1, top + ySpace * 4), null, Color.White, 0f, new Vector2(image_control_lb.Width / 2, image_control_lb.Height / 2), 1f, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(Font, "Unlock Full Game", new Vector2(l2, top + ySpace * 4), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
             }
             else
             {
-                spriteBatch.Draw(image_control_b, new Vector2(l1, top + ss * 3), null, Color.White, 0f, new Vector2(image_control_b.Width / 2, image_control_b.Height / 2), 1f, SpriteEffects.None, 0f);
-                if (Music_Is_On) spriteBatch.DrawString(Font, "Music (on)", new Vector2(l2, top + ss * 3), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
-                else spriteBatch.DrawString(Font, "Music (off)", new Vector2(l2, top + ss * 3), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
+                spriteBatch.Draw(image_control_b, new Vector2(l1, top + ySpace * 3), null, Color.White, 0f, new Vector2(image_control_b.Width / 2, image_control_b.Height / 2), 1f, SpriteEffects.None, 0f);
+                if (Music_Is_On) spriteBatch.DrawString(Font, "Music (on)", new Vector2(l2, top + ySpace * 3), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
+                else spriteBatch.DrawString(Font, "Music (off)", new Vector2(l2, top + ySpace * 3), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
                 if (Level > 0)
                 {
-                    spriteBatch.Draw(image_control_lb, new Vector2(l1, top + ss * 4), null, Color.White, 0f, new Vector2(image_control_lb.Width / 2, image_control_lb.Height / 2), 1f, SpriteEffects.None, 0f);
-                    spriteBatch.DrawString(Font, "Start NEW game", new Vector2(l2, top + ss * 4), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
+                    spriteBatch.Draw(image_control_lb, new Vector2(l1, top + ySpace * 4), null, Color.White, 0f, new Vector2(image_control_lb.Width / 2, image_control_lb.Height / 2), 1f, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(Font, "Start NEW game", new Vector2(l2, top + ySpace * 4), Text_Color, 0, new Vector2(0, Font.MeasureString("0").Y / 2), 1f, SpriteEffects.None, 0);
                 }
             }
         }

@@ -18,7 +18,7 @@ namespace Catch_Me_If_You_Can.Tests
         }
 
         /// <summary>
-        /// Tile type, toggle, and appears-when-toggled for each level colour (shared/levels.md).
+        /// Tile type, toggle, and appears-when-toggled for each level colour, as Level_Build reads them.
         /// </summary>
         private static readonly Dictionary<Color, (string Type, bool Toggle, bool Off_To_On)> Tiles = new Dictionary<Color, (string, bool, bool)>
         {
