@@ -88,7 +88,8 @@ namespace Catch_Me_If_You_Can.Tests
         {
             Play(d =>
             {
-                d.To_Menu();
+                // The placeholder track lasts 3 s, so the first cue is taken as the title comes up.
+                d.Until(() => d.State == "Title", "the title");
                 List<string> playlist = d.Get<List<string>>("Playlist");
                 Assert.Equal(new[] { "track0", "track1", "track2" }, playlist.OrderBy(t => t));
                 Cue first = d.Get<Cue>("Music");
@@ -98,6 +99,7 @@ namespace Catch_Me_If_You_Can.Tests
                 Assert.Equal(playlist[1], d.Get<Cue>("Music").Name);
                 Assert.True(d.Get<Cue>("Music").IsPlaying);
 
+                d.To_Menu();
                 Cue intro = d.Get<Cue>("VO_Intro");
                 Assert.Equal("titlescreen", intro.Name);
                 d.Press(Buttons.X);
